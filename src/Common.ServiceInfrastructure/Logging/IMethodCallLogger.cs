@@ -1,0 +1,10 @@
+using System.Threading.Tasks;
+
+namespace Common.ServiceInfrastructure.Logging
+{
+    public interface IMethodCallLogger
+    {
+        Task LogMethodCall<TParameter>(string methodName, TParameter parameterObject)
+            where TParameter : class;
+    }
+}
