@@ -1,6 +1,7 @@
 using System;
 using System.Linq;
 using System.Threading.Tasks;
+using Elasticsearch.Net;
 using Humanizer;
 using Nest;
 
@@ -30,10 +31,10 @@ namespace Common.ServiceInfrastructure.Logging
                 ? methodName.ToLower()
                 : $"{_indexNamePrefix}-{methodName.ToLower()}".Underscore().Dasherize();
 
-            IExistsResponse indexExistsResult = null;
+            ExistsResponse indexExistsResult = null;
             try
             {
-                indexExistsResult = await client.IndexExistsAsync(new IndexExistsRequest(Indices.Parse(indexName)));
+                indexExistsResult = await client.Indices.ExistsAsync(new IndexExistsRequest(Indices.Parse(indexName)));
             }
             catch
             {
@@ -42,27 +43,24 @@ namespace Common.ServiceInfrastructure.Logging
             if (indexExistsResult == null || !indexExistsResult.Exists)
             {
                 //ensure the index exists with the mappings
-                await client.CreateIndexAsync(indexName,
+                await client.Indices.CreateAsync(indexName,
                     index => index.Index(indexName)
                         .Aliases(an => an.Alias(_groupNameAlias))
-                        .Mappings(ms => ms
-                            .Map<TParameter>(x => x
-                                .AutoMap())));
+                        .Map<TParameter>(x => x
+                            .AutoMap()));
             }
-            var aliasExistsResult = await client.AliasExistsAsync(exists => exists.Name(_groupNameAlias).Index(indexName));
+            var aliasExistsResult = await client.Indices.AliasExistsAsync(_groupNameAlias, exists => exists.Index(indexName));
             if (!aliasExistsResult.Exists)
             {
                 // Add existing index to the index group
-                var response = await client.AliasAsync(new BulkAliasDescriptor()
+                var response = await client.Indices.BulkAliasAsync(new BulkAliasDescriptor()
                     .Add(@add => @add
                         .Alias(_groupNameAlias)
                         .Index(indexName)));
             }
 
-            await client.IndexAsync(parameterObject, idx => idx
-                .Index(indexName)
-                .Type(parameterTypeFullName)
-                .Id(Guid.NewGuid().ToString()));
+            await client.LowLevel.IndexUsingTypeAsync<IndexResponse>(indexName, parameterTypeFullName,
+                Guid.NewGuid().ToString(), PostData.Serializable(parameterObject));
         }
     }
 }

@@ -1,0 +1,7 @@
+namespace Common.Support.Extensions
+{
+    public enum HTMLLayout
+    {
+        ListVertically_Block
+    }
+}
