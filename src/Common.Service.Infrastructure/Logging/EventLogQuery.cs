@@ -60,7 +60,7 @@ namespace Common.ServiceInfrastructure.Logging
                 var type = hit.Type;
 
                 var t = _typeFinder.GetTypeFromFullName(type);
-                var x2 = Newtonsoft.Json.Linq.JObject.Parse(source.ToString());
+                var x2 = Newtonsoft.Json.Linq.JObject.FromObject(source);
                 var eventType = t.GetTypeInfo();
                 var htmlHeader = x2.ToHTML(index,
                     HTMLLayout.ListVertically_Block, eventType, headerTagPropertyName);
