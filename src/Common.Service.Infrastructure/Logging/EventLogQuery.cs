@@ -50,18 +50,18 @@ namespace Common.ServiceInfrastructure.Logging
         private async Task<IEnumerable<string>> ListHtmlEvents(SearchRequest search, TypeInfo eventTypeInfo = null, string headerTagPropertyName = "header")
         {
             var client = new ElasticClient(_connectionSettings);
-            var x = await client.SearchAsync<object>(search);
+            var searchResponse = await client.SearchAsync<object>(search);
             var result = new List<string>();
-            foreach (var hit in x.Hits)
+            foreach (var hit in searchResponse.Hits)
             {
                 var source = hit.Source;
                 var index = hit.Index.Humanize(LetterCasing.Title);
                 var type = hit.Type;
 
-                var t = _typeFinder.GetTypeFromFullName(type);
-                var x2 = Newtonsoft.Json.Linq.JObject.FromObject(source);
-                var eventType = t.GetTypeInfo();
-                var htmlHeader = x2.ToHTML(index,
+                var hitType = _typeFinder.GetTypeFromFullName(type);
+                var eventJson = JObject.FromObject(source);
+                var eventType = hitType.GetTypeInfo();
+                var htmlHeader = eventJson.ToHTML(index,
                     HTMLLayout.ListVertically_Block, eventType, headerTagPropertyName);
                 result.Add(htmlHeader);
             }
