@@ -53,7 +53,7 @@ namespace Common.ServiceInfrastructure.Logging
             if (!aliasExistsResult.Exists)
             {
                 // Add existing index to the index group
-                var response = await client.Indices.BulkAliasAsync(new BulkAliasDescriptor()
+                await client.Indices.BulkAliasAsync(new BulkAliasDescriptor()
                     .Add(@add => @add
                         .Alias(_groupNameAlias)
                         .Index(indexName)));
